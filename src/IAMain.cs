@@ -41,8 +41,7 @@ namespace Evritra.TELREVEX.IA.IA
         /// </summary>
         static private void SetCurrentDir()
         {
-            string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-            path = path.Substring(6);
+            string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // The working directory becomes the assembly folder, so relative names such as
             // "level.xml", "metadata.xml" and "Resource.dll" resolve beside the executable. The
             // caller's folder must be captured in start_dir before this runs.
@@ -176,10 +175,9 @@ namespace Evritra.TELREVEX.IA.IA
             {
                 if (param[i].ToLower().StartsWith("filename"))
                 {
-                    // 8 is the length of "filename". The rest, including the joining space, is
-                    // returned untrimmed. IsPathRooted and later path concatenation see that
-                    // leading space.
-                    rst = param[i].Substring(8);
+                    // 8 is the length of "filename". The joining space is trimmed, so that
+                    // IsPathRooted and later path concatenation see the name as given.
+                    rst = param[i].Substring(8).Trim();
 
                     // The entry is blanked so it is not counted as a command or packed into the
                     // valid list.
@@ -217,7 +215,8 @@ namespace Evritra.TELREVEX.IA.IA
             if (index == -1) return null;
             int len = 0;
             int i;
-            for (i = 0; i < param.Length; i++)
+            // Only the entries from the command on are packed, so only those are counted.
+            for (i = index; i < param.Length; i++)
             {
                 if (param[i] != null && param[i].Length > 0) len++;
             }
@@ -1655,9 +1654,9 @@ namespace Evritra.TELREVEX.IA.IA
         private static bool IsInsideFolder(string strBaseFolder, string strPath)
         {
             // Both sides go through GetFullPath so that ".." segments are resolved before
-            // comparing. The base always ends in exactly one backslash, whether or not the caller
-            // supplied one.
-            string strBase = Path.GetFullPath(strBaseFolder).TrimEnd('\\') + "\\";
+            // comparing. The base always ends in exactly one directory separator, whether or not
+            // the caller supplied one.
+            string strBase = Path.GetFullPath(strBaseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string strFull = Path.GetFullPath(strPath);
             // The length test excludes the base folder itself, so only paths strictly below it
             // pass. The appended separator stops a sibling such as "Custom2" from matching a base
