@@ -11,7 +11,7 @@ namespace IA.Tests
         public CustomCollectorTests()
         {
             string strSample = Path.Combine(Root, "example", "SampleCollector");
-            File.Copy(Path.Combine(strSample, "bin", Configuration, "net48", "SampleCollector.dll"), Path.Combine(IADir, "SampleCollector.dll"));
+            File.Copy(Path.Combine(strSample, "bin", Configuration, "net48", "SampleCollector.dll"), Path.Combine(IADir, "SampleCollector.dll"), true);
             File.Copy(Path.Combine(strSample, "sample.ccd"), Path.Combine(Caller, "sample.ccd"));
             strCustom = Path.Combine(IADir, "Custom", "SampleCollector");
         }

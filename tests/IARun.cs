@@ -18,14 +18,15 @@ namespace IA.Tests
 
         public IARun()
         {
-            string strBin = Path.Combine(Root, "src", "bin", Configuration, "net48");
-            foreach (string strFile in Directory.GetFiles(strBin, "*", SearchOption.AllDirectories))
-            {
-                string strTarget = Path.Combine(IADir, strFile.Substring(strBin.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(strTarget));
-                File.Copy(strFile, strTarget);
-            }
+            Directory.CreateDirectory(IADir);
             Directory.CreateDirectory(Caller);
+            foreach (string strFile in Directory.GetFiles(Path.Combine(Root, "src", "bin", Configuration, "net48")))
+            {
+                File.Copy(strFile, Path.Combine(IADir, Path.GetFileName(strFile)));
+            }
+            // IA.exe rewrites these two when collectors are registered by hand beside it
+            File.Copy(Path.Combine(Root, "src", "level.xml"), Path.Combine(IADir, "level.xml"), true);
+            File.Copy(Path.Combine(Root, "src", "metadata.xml"), Path.Combine(IADir, "metadata.xml"), true);
         }
 
         /// <summary>
