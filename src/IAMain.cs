@@ -1524,6 +1524,7 @@ namespace Evritra.TELREVEX.IA.IA
             RegistryKey rk = Registry.LocalMachine;
             RegistryKey sub = rk.CreateSubKey(strRegistryDir);
             sub.SetValue(strRegistryName, strRegistryKeyValue);
+            sub.Close();
         }
 
         /// <summary>
