@@ -1578,11 +1578,10 @@ namespace Evritra.TELREVEX.IA.IA
             string strFileName = System.Configuration.ConfigurationSettings.AppSettings["MetaDataFileName"];
 
             XmlDocument doc = new XmlDocument();
-            doc.Load(strFileName);
-            // The file is loaded before this existence check, so a missing file throws from Load,
-            // and the MSG_013 branch below is not reached that way.
             if (File.Exists(strFileName))
             {
+                doc.Load(strFileName);
+
                 if (strOperationName == "Register")
                 {
                     // The section ID is placed inside a quoted XPath literal, so the name must not
