@@ -1584,9 +1584,9 @@ namespace Evritra.TELREVEX.IA.IA
 
                 if (strOperationName == "Register")
                 {
-                    // The section ID is placed inside a quoted XPath literal, so the name must not
-                    // contain a single quote.
-                    XmlNode node = doc.SelectSingleNode("META/SECTION[@ID='" + strSectionName + "']");
+                    // The section ID goes into the XPath as a string expression, so quotes in the
+                    // name stay part of it.
+                    XmlNode node = doc.SelectSingleNode("META/SECTION[@ID=" + XPathString(strSectionName) + "]");
                     if (node == null)
                     {
                         node = doc.SelectSingleNode("META");
@@ -1607,7 +1607,7 @@ namespace Evritra.TELREVEX.IA.IA
                 else if (strOperationName == "Unregister")
                 {
                     XmlNode father = doc.SelectSingleNode("META");
-                    XmlNode children = father.SelectSingleNode("SECTION[@ID='" + strSectionName + "']");
+                    XmlNode children = father.SelectSingleNode("SECTION[@ID=" + XPathString(strSectionName) + "]");
                     if (children != null)
                     {
                         father.RemoveChild(children);
@@ -1646,6 +1646,17 @@ namespace Evritra.TELREVEX.IA.IA
         }
 
         /// <summary>
+        /// Return the text as an XPath string expression: its single quotes are joined in as
+        /// separate literals, so any quote stays part of the text
+        /// </summary>
+        /// <param name="strText"></param>
+        /// <returns></returns>
+        private static string XPathString(string strText)
+        {
+            return "concat('" + strText.Replace("'", "', \"'\", '") + "', '')";
+        }
+
+        /// <summary>
         /// Return true if the path lies below the given folder
         /// </summary>
         /// <param name="strBaseFolder"></param>
@@ -1681,7 +1692,7 @@ namespace Evritra.TELREVEX.IA.IA
                 if (strOperationName == "Register")
                 {
                     // A section already present under any level blocks registration.
-                    XmlNodeList nodeList = doc.SelectNodes("DEFINE/LEVEL/SECTION[@ID='" + strSectionName + "']");
+                    XmlNodeList nodeList = doc.SelectNodes("DEFINE/LEVEL/SECTION[@ID=" + XPathString(strSectionName) + "]");
                     if (nodeList.Count == 0)
                     {
                         nodeList = doc.SelectNodes("DEFINE/LEVEL");
@@ -1712,7 +1723,7 @@ namespace Evritra.TELREVEX.IA.IA
                     // This requires a level with ID 5. Without one, the next line throws and the
                     // caller's catch reports it.
                     XmlNode nodeLev5 = doc.SelectSingleNode("DEFINE/LEVEL[@ID='5']");
-                    XmlNode nodeChild = nodeLev5.SelectSingleNode("SECTION[@ID='" + strSectionName + "']");
+                    XmlNode nodeChild = nodeLev5.SelectSingleNode("SECTION[@ID=" + XPathString(strSectionName) + "]");
                     if (nodeChild != null)
                     {
                         nodeLev5.RemoveChild(nodeChild);
