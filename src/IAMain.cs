@@ -278,9 +278,8 @@ namespace Evritra.TELREVEX.IA.IA
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                ex.ToString();
             }
             finally
             {
@@ -743,11 +742,9 @@ namespace Evritra.TELREVEX.IA.IA
             {
                 PrintCopyrightInfo(!verbose);
 
-                Microsoft.Win32.RegistryKey registry = null;
-
                 // These are service-key values for the driver. Type 1 is a kernel driver, Start 1
                 // is system start, and ErrorControl 1 is normal.
-                registry = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\tvthper");
+                Microsoft.Win32.RegistryKey registry = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\tvthper");
 
                 if (registry != null)
                 {
@@ -755,12 +752,7 @@ namespace Evritra.TELREVEX.IA.IA
                     registry.SetValue("Start", 1);
                     registry.SetValue("ErrorControl", 1);
 
-                    string imagePath = "System32\\drivers\\tvtdrv.sys";
-                    // This encodes and decodes with the same encoding, so the string comes back
-                    // unchanged.
-                    Byte[] byteList = System.Text.Encoding.Unicode.GetBytes(imagePath);
-                    imagePath = System.Text.Encoding.Unicode.GetString(byteList);
-                    registry.SetValue("ImagePath", imagePath);
+                    registry.SetValue("ImagePath", "System32\\drivers\\tvtdrv.sys");
 
                     registry.Close();
                 }
@@ -1085,12 +1077,11 @@ namespace Evritra.TELREVEX.IA.IA
                             {
                                 try
                                 {
-                                    Assembly asm = Assembly.LoadFile(strSourceFile);
+                                    Assembly.LoadFile(strSourceFile);
                                     bIsDotNetAssembly = true;
                                 }
-                                catch (Exception e)
+                                catch (Exception)
                                 {
-                                    string t = e.Message;
                                 }
                             }
                         }
@@ -1461,9 +1452,8 @@ namespace Evritra.TELREVEX.IA.IA
                 reader.Close();
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                string t = e.Message;
             }
         }
 
@@ -1548,7 +1538,6 @@ namespace Evritra.TELREVEX.IA.IA
             {
                 System.IO.StreamReader reader = new System.IO.StreamReader(ConfigurationSettings.AppSettings["CopyrightInfoFile"]);
                 String str = "";
-                ArrayList strList = new ArrayList();
                 while (str != null)
                 {
                     str = reader.ReadLine();
@@ -1559,9 +1548,8 @@ namespace Evritra.TELREVEX.IA.IA
                 reader.Close();
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                string t = e.Message;
             }
         }
 
