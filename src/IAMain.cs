@@ -233,7 +233,7 @@ namespace Evritra.TELREVEX.IA.IA
         }
 
 
-        #region 1 command line
+        #region command line
 
         /// <summary>
         /// This builds the base name without an extension; Scan appends ".xml". For example, vendor
@@ -698,7 +698,7 @@ namespace Evritra.TELREVEX.IA.IA
 
         #endregion
 
-        #region 2 ISnapshotConsumer Members
+        #region ISnapshotConsumer Members
 
         /// <summary>
         /// Returns the path of the baseline snapshot, or an empty string when no snapshot exists.
@@ -1763,7 +1763,7 @@ namespace Evritra.TELREVEX.IA.IA
 
         #endregion
 
-        #region 3 ISnapshotConsumer Members
+        #region ISnapshotConsumer Members
 
 
         /// <summary>
