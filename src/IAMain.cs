@@ -418,9 +418,9 @@ namespace Evritra.TELREVEX.IA.IA
 
             // This is recorded before parsing, because parsing can empty the list. A call with no
             // arguments at all runs the default level 5 scan.
-            bool isNull = false;
+            bool noArguments = false;
             if (argsin.Length == 0)
-                isNull = true;
+                noArguments = true;
             //set parameter list
             gs.SetParameter(argsin);
 
@@ -446,7 +446,7 @@ namespace Evritra.TELREVEX.IA.IA
             //if command unrecognized, print help
             if (valid == null)
             {
-                if (isNull)
+                if (noArguments)
                 {
                     DefaultOperation(ia, start_dir, silent);
                     return;
@@ -710,13 +710,13 @@ namespace Evritra.TELREVEX.IA.IA
 
             try
             {
-                Source.Provider.SnapshotManager dsman = Source.Provider.SnapshotManager.Instance();
+                Source.Provider.SnapshotManager manager = Source.Provider.SnapshotManager.Instance();
 
                 string retPath = "";
 
-                if (dsman.GetSnapIndexs().Length > 0)
+                if (manager.GetSnapIndexs().Length > 0)
                 {
-                    retPath = dsman.GetPath(dsman.GetBaseline());
+                    retPath = manager.GetPath(manager.GetBaseline());
                 }
 
                 return retPath;
@@ -824,9 +824,9 @@ namespace Evritra.TELREVEX.IA.IA
             {
                 PrintCopyrightInfo(!verbose);
 
-                Source.Provider.SnapshotManager samp = Source.Provider.SnapshotManager.Instance();
+                Source.Provider.SnapshotManager manager = Source.Provider.SnapshotManager.Instance();
 
-                samp.RegisterConsumer(this);
+                manager.RegisterConsumer(this);
 
                 // Names may be separated by commas or spaces. Empty pieces from repeated
                 // separators are skipped.
@@ -862,11 +862,11 @@ namespace Evritra.TELREVEX.IA.IA
                     names1[i] = namelist[i].ToString();
                 }
 
-                samp.SnapSections(names1, strOutputFileName);
+                manager.SnapSections(names1, strOutputFileName);
 
                 // If SnapSections throws, this consumer stays registered with the snapshot
                 // manager.
-                samp.UnregisterConsumer(this);
+                manager.UnregisterConsumer(this);
                 PrintConsole("Close output file: " + strOutputFileName);
                 PrintConsole(rm.GetString("MSG_055"));
             }
@@ -1366,20 +1366,20 @@ namespace Evritra.TELREVEX.IA.IA
                 PrintConsole(rm.GetString("MSG_050"));
                 PrintConsole(rm.GetString("MSG_051"));
 
-                Source.Provider.SnapshotManager samp = Source.Provider.SnapshotManager.Instance();
+                Source.Provider.SnapshotManager manager = Source.Provider.SnapshotManager.Instance();
 
-                samp.RegisterConsumer(ia);
+                manager.RegisterConsumer(ia);
 
                 int snapIndex = -1;
                 // An empty path lets the snapshot manager pick the file name. Otherwise ".xml" is
                 // appended to the given path.
                 if (path.Length == 0)
                 {
-                    snapIndex = samp.CreateSnapshot(level);
+                    snapIndex = manager.CreateSnapshot(level);
                 }
                 else
                 {
-                    snapIndex = samp.CreateSnapshot(level, path + ".xml");
+                    snapIndex = manager.CreateSnapshot(level, path + ".xml");
                 }
 
                 // Only values below -1 are treated as failure.
@@ -1391,7 +1391,7 @@ namespace Evritra.TELREVEX.IA.IA
                 {
                     if (path.Length == 0)
                     {
-                        PrintConsole(rm.GetString("MSG_053") + Evritra.TELREVEX.IA.Pub.Public.GetFileNameFromPath(samp.GetPath(snapIndex)));
+                        PrintConsole(rm.GetString("MSG_053") + Evritra.TELREVEX.IA.Pub.Public.GetFileNameFromPath(manager.GetPath(snapIndex)));
                     }
                     else
                     {
@@ -1401,7 +1401,7 @@ namespace Evritra.TELREVEX.IA.IA
                     PrintConsole(rm.GetString("MSG_055"));
                 }
 
-                samp.UnregisterConsumer(ia);
+                manager.UnregisterConsumer(ia);
 
 
             }
@@ -1595,10 +1595,10 @@ namespace Evritra.TELREVEX.IA.IA
                 else if (strOperationName == "Unregister")
                 {
                     XmlNode father = doc.SelectSingleNode("META");
-                    XmlNode children = father.SelectSingleNode("SECTION[@ID=" + XPathString(strSectionName) + "]");
-                    if (children != null)
+                    XmlNode child = father.SelectSingleNode("SECTION[@ID=" + XPathString(strSectionName) + "]");
+                    if (child != null)
                     {
-                        father.RemoveChild(children);
+                        father.RemoveChild(child);
                     }
                     // The file is saved even when no section matched.
                     doc.Save(strFileName);
